@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
@@ -46,8 +47,8 @@ namespace Welsatia.WattsUpPro.Tests
         [Fact]
         public void ReportsWhenNoPortAnswers()
         {
-            TextWriter output = System.Console.Out;
-            TextWriter error = System.Console.Error;
+            TextWriter output = Console.Out;
+            TextWriter error = Console.Error;
             StringWriter capturedOutput = new StringWriter();
             StringWriter capturedError = new StringWriter();
 
@@ -55,15 +56,15 @@ namespace Welsatia.WattsUpPro.Tests
             {
                 try
                 {
-                    System.Console.SetOut(capturedOutput);
-                    System.Console.SetError(capturedError);
+                    Console.SetOut(capturedOutput);
+                    Console.SetError(capturedError);
 
                     EntryPoint.Invoke(null, new object[] { new string[] { "/port:" + link.Port } });
                 }
                 finally
                 {
-                    System.Console.SetOut(output);
-                    System.Console.SetError(error);
+                    Console.SetOut(output);
+                    Console.SetError(error);
                 }
 
                 Assert.Contains("Trying port: " + link.Port + " ... ", capturedError.ToString());
