@@ -30,13 +30,16 @@ namespace Welsatia.WattsUpPro.Tests
                 meter.Write("#d,-,18,1000," + DataRecordTests.Fields.Substring(5) + ";");
                 meter.Write("#d,-,18," + DataRecordTests.Fields + ";");
 
-                for (int i = 0; i < 100 && (monitor.GetLastRecord() == null || monitor.GetLastRecord()[DataRecord.DataField.W] < 101); i++)
+                DataRecord record = null;
+
+                for (int i = 0; i < 100 && (record == null || record[DataRecord.DataField.W] < 101); i++)
                 {
                     Thread.Sleep(50);
+                    record = monitor.GetLastRecord();
                 }
 
-                Assert.Equal(123.2, monitor.GetLastRecord()[DataRecord.DataField.W], 6);
-                Assert.Equal(1.206, monitor.GetLastRecord()[DataRecord.DataField.A], 6);
+                Assert.Equal(123.2, record[DataRecord.DataField.W], 6);
+                Assert.Equal(1.206, record[DataRecord.DataField.A], 6);
                 Assert.Throws<InvalidOperationException>(() => monitor.Connect());
 
                 monitor.Close();
