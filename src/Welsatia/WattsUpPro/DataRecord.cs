@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace Welsatia.WattsUpPro
 {
@@ -132,7 +133,7 @@ namespace Welsatia.WattsUpPro
                 if (!string.IsNullOrEmpty(recordField) && !recordField.Equals("_"))
                 {
                     // Parse the raw value
-                    value = double.Parse(recordField);
+                    value = double.Parse(recordField, CultureInfo.InvariantCulture);
                     conversion = _conversionFactors[i, 1];
 
                     // The raw value is scaled, e.g. raw W 1232 × 0.1 = 123.2 and raw A 1206 ×

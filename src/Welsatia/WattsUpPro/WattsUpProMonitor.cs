@@ -23,8 +23,8 @@ namespace Welsatia.WattsUpPro
         }
 
         /// <summary>
-        /// May return null until the first valid record arrives. The lock pairs with the one in
-        /// OnRecordReceived.
+        /// May return null until the first valid record arrives, and after a read error. The lock
+        /// pairs with the one in OnRecordReceived.
         /// </summary>
         public DataRecord GetLastRecord()
         {
@@ -127,7 +127,8 @@ namespace Welsatia.WattsUpPro
 
         /// <summary>
         /// Exits only when _logging is cleared. Read errors, including timeouts and the closed port
-        /// after Close, are swallowed with a 50 ms pause.
+        /// after Close, clear the last record, so stale readings are not published, and are
+        /// otherwise swallowed with a 50 ms pause.
         /// </summary>
         void ProcessData(object state)
         {
@@ -155,6 +156,7 @@ namespace Welsatia.WattsUpPro
                 }
                 catch (Exception)
                 {
+                    OnRecordReceived(null);
                     Thread.Sleep(50);
                 }
             }
