@@ -180,12 +180,8 @@ namespace Welsatia.WattsUpPro
         {
             if (record != null)
             {
-                Array a = Enum.GetValues(typeof(DataRecord.DataField));
-                foreach (object o in a)
+                foreach (DataRecord.DataField field in Enum.GetValues(typeof(DataRecord.DataField)))
                 {
-                    int index = (int)o;
-                    DataRecord.DataField field = (DataRecord.DataField)index;
-
                     // The cast to long drops the fraction and turns NaN fields into an undefined
                     // value, so 120.7 W shows as 120.
                     counters.UpdateCounter(GetCounterName(field.ToString()), (long)record[field]);
@@ -193,12 +189,8 @@ namespace Welsatia.WattsUpPro
             }
             else
             {
-                Array a = Enum.GetValues(typeof(DataRecord.DataField));
-                foreach (object o in a)
+                foreach (DataRecord.DataField field in Enum.GetValues(typeof(DataRecord.DataField)))
                 {
-                    int index = (int)o;
-                    DataRecord.DataField field = (DataRecord.DataField)index;
-
                     counters.UpdateCounter(GetCounterName(field.ToString()), 0);
                 }
             }
